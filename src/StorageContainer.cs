@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class StorageContainer : Interactable {
+    protected override void Start() {
+        base.Start();
+    }
+
+    protected override void Update() {
+        base.Update();
+    }
+
+    public override void OnLeftClick() {
+        game.inventoryUIManager.cursor.OnLeftClick(this);
+    }
+
+    public override void OnRightClick() {
+        OpenInventory();
+    }
+}
