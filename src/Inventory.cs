@@ -217,11 +217,7 @@ public class Inventory : NetworkBehaviour
             count -= added;
             
             if (!itemToAdd.HasSlot()) itemToAdd.instanceData.count -= added;
-            else
-            {
-                Item itemInSlot = itemToAdd.slot.GetItem();
-                count -= itemToAdd.instanceData.count - itemInSlot.instanceData.count;
-            }
+            else itemToAdd = itemToAdd.slot.GetItem(); // The slot keeps what is left of the item
         }
         
         // Add to an empty slot if still needed
@@ -337,7 +333,7 @@ public class Inventory : NetworkBehaviour
         UpdateInventoryUI();
         if (!newState.Equals(state)) SyncInventoryTransaction("REMOVE", index, state, newState);
         
-        return newState;
+        return state;
     }
     
     public void DropItem(int index, int count = -1, Transform dropLocation = null)

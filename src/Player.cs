@@ -142,7 +142,7 @@ public class Player : NetworkBehaviour {
     }
 
     public void PickUp(Item item) {
-
+        inventory.AddItem(item);
     }
 
     /// <summary>
@@ -349,7 +349,7 @@ public class Player : NetworkBehaviour {
 
     private float CalculateDamage() {
         float deltaHealth = TemperatureController.CalculateDamage(temperature, IsWet());
-        deltaHealth *= deltaHealth < 0 && nearestFires.Count > 0 ? PlayerData.coldDamageReductionNearFire : 1; // Less damage near fire
+        deltaHealth *= deltaHealth > 0 && nearestFires.Count > 0 ? PlayerData.coldDamageReductionNearFire : 1; // Less damage near fire
 
         health -= deltaHealth;
         health = health < 0 ? 0 : health;

@@ -4,6 +4,8 @@ using UnityEngine.UI;
 public class StorageContainer : Interactable {
     protected override void Start() {
         base.Start();
+        Inventory inventory = GetComponent<Inventory>();
+        inventory.InitializeInventory(inventory.size, inventory.title, gameObject);
     }
 
     protected override void Update() {

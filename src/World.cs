@@ -94,8 +94,10 @@ public class World : NetworkBehaviour {
             playerChunkCoord = GetChunkCoordFromVector3(game.player.transform.position);
 
             // If the player has changed a chunk coordinate, call checkViewDistance (so that the player can see the correct chunks
-            if (!playerChunkCoord.Equals(playerLastChunkCoord))
+            if (!playerChunkCoord.Equals(playerLastChunkCoord)) {
                 CheckViewDistance();
+                game.player.GetComponent<Player>().SetChunk(GetChunkFromCoord(playerChunkCoord)); // The player is held by the chunk it stands in
+            }
 
             playerLastChunkCoord = GetChunkCoordFromVector3(game.player.transform.position);
         }
