@@ -62,8 +62,8 @@ public class Scene
 
         GameObject tree = Spawnable("pineTree", new Vector3(1, 4, 1));
         GameObject bush = Spawnable("bush", new Vector3(1, 1, 1));
-        SpawnRules treeRules = new SpawnRules { spawnRelations = new SpawnRelation[0] };
-        SpawnRules bushRules = new SpawnRules { threshold = 0.5f, spawnNormal = true, spawnRelations = new[] { new SpawnRelation { prefabType = "tree", maxDistance = 3 } } };
+        SpawnRules treeRules = new SpawnRules { threshold = 0.7f, spawnRelations = new SpawnRelation[0] };
+        SpawnRules bushRules = new SpawnRules { threshold = 0.65f, spawnNormal = true, spawnRelations = new[] { new SpawnRelation { prefabType = "tree", maxDistance = 3 } } };
 
         GameObject itemObject = Prefab("ItemObject");
         itemObject.AddComponent<ItemObject>();

@@ -62,7 +62,8 @@ public struct ItemData
 
     private static readonly ItemData[] items =
     {
-        new ItemData { id = 0, maxStackSize = 16, spritePath = "Items/0" }
+        new ItemData { id = 0, maxStackSize = 16, spritePath = "Items/0" },
+        new ItemData { id = 1, maxStackSize = 1, spritePath = "Items/1" }
     };
 
     public static ItemData GetItemData(int id)

@@ -133,7 +133,7 @@ public static class WorldGeneration {
         // Try to generate more random results:
         // Value 1 is the one ment to be more 'random', using the seed. It's essentially perlin noise*10000000, which changes if the seed changes the OG perlin noise.
         float value = (Mathf.PerlinNoise((pos.x + offset.offsetX) * spawnRule.scale, (pos.z + offset.offsetZ) * spawnRule.scale) + Mathf.PerlinNoise((pos.x + offset.offsetX + (1024)) * (spawnRule.scale + 0.05f), (pos.z + offset.offsetZ + 2048) * (spawnRule.scale+0.05f)))/2;
-        float value1 = value*10000000 - (int)(value*10000000);
+        double value1 = value*10000000d - (int)(value*10000000d); // In double precision: at this size a float keeps no fraction
         if (value > spawnRule.threshold && value1 > 1-spawnRule.density) {
             Random.InitState((int)(value*10000000)); // Create a random seed for each object
             float xOffset = Random.Range(0, 100) / 100f; // Only change the object slightly, so that it is still relativly the same
