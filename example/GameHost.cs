@@ -38,6 +38,18 @@ public class GameHost
 
     public string Run(string line)
     {
+        try
+        {
+            return Execute(line);
+        }
+        catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentOutOfRangeException)
+        {
+            return "Unknown command: " + line;
+        }
+    }
+
+    private string Execute(string line)
+    {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string command = words.Length > 0 ? words[0] : "";
         switch (command)
@@ -113,7 +125,7 @@ public class GameHost
         {
             if (obj == player) continue;
             bool highlighted = obj.GetComponent<Renderer>() && obj.GetComponent<Renderer>().material.IsKeywordEnabled("_EMISSION");
-            hud.AppendLine("  Nearby: " + obj.name + " " + obj.transform.position + (highlighted ? " highlighted" : ""));
+            hud.AppendLine("  Nearby: " + obj.name + " " + obj.transform.position + (highlighted ? " highlighted" : " not highlighted"));
         }
         return hud.ToString().TrimEnd();
     }

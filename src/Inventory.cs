@@ -228,7 +228,9 @@ public class Inventory : NetworkBehaviour
             Item item = inventory[j];
             if (item.IsNull())
             {
-                ogCount += AddItemAtIndex(itemToAdd, j, count, false);
+                int added = AddItemAtIndex(itemToAdd, j, count, false);
+                ogCount += added;
+                count -= added;
                 break;
             }
         }

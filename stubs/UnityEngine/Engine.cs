@@ -79,7 +79,6 @@ namespace UnityEngine
         public void SetTexture(string propertyName, Texture value) => properties[propertyName] = value;
         public void SetFloat(string propertyName, float value) => properties[propertyName] = value;
         public void SetInt(string propertyName, int value) => properties[propertyName] = value;
-        public int GetInt(string propertyName) => properties.TryGetValue(propertyName, out object value) ? (int)value : 0;
     }
 
     public class Renderer : Component

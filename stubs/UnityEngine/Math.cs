@@ -10,9 +10,6 @@ public struct Vector2
     public Vector2(float x, float y) => (this.x, this.y) = (x, y);
 
     public static float Distance(Vector2 a, Vector2 b) => Mathf.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y));
-    public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }
 
@@ -44,7 +41,6 @@ public struct Vector3
     }
 
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-    public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -67,24 +63,6 @@ public struct Quaternion
     public Quaternion(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
 
     public static Quaternion identity => new(0f, 0f, 0f, 1f);
-
-    // Inverse of Euler: the rotation matrix is Ry * Rx * Rz.
-    public Vector3 eulerAngles
-    {
-        get
-        {
-            float m12 = 2f * (y * z - w * x);
-            if (Mathf.Abs(m12) >= 0.99999f)
-            {
-                // Gimbal lock: put the whole remaining turn into y.
-                return new(m12 < 0f ? 90f : 270f, Wrap(Mathf.Atan2(2f * (w * y - x * z), 1f - 2f * (y * y + z * z))), 0f);
-            }
-            return new(Wrap(System.MathF.Asin(-m12)), Wrap(Mathf.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y))),
-                Wrap(Mathf.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z))));
-        }
-    }
-
-    private static float Wrap(float rad) => (rad * Mathf.Rad2Deg % 360f + 360f) % 360f;
 
     public static Quaternion Euler(float x, float y, float z) =>
         AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
@@ -174,7 +152,6 @@ public struct Quaternion
         return v + t * q.w + Vector3.Cross(u, t);
     }
 
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
 }
 
 public static class Mathf
@@ -185,17 +162,14 @@ public static class Mathf
 
     public static float Sqrt(float f) => System.MathF.Sqrt(f);
     public static float Abs(float f) => System.MathF.Abs(f);
-    public static int Abs(int i) => System.Math.Abs(i);
     public static float Sin(float f) => System.MathF.Sin(f);
     public static float Cos(float f) => System.MathF.Cos(f);
     public static float Tan(float f) => System.MathF.Tan(f);
     public static float Atan(float f) => System.MathF.Atan(f);
     public static float Atan2(float y, float x) => System.MathF.Atan2(y, x);
     public static float Acos(float f) => System.MathF.Acos(f);
-    public static float Floor(float f) => System.MathF.Floor(f);
     public static int FloorToInt(float f) => (int)System.MathF.Floor(f);
     public static float Round(float f) => System.MathF.Round(f);
-    public static int RoundToInt(float f) => (int)System.MathF.Round(f);
     public static float Min(float a, float b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
     public static float Clamp(float v, float min, float max) => v < min ? min : (v > max ? max : v);
@@ -282,9 +256,5 @@ public struct Color
     public Color(float r, float g, float b, float a) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
     public static Color white => new(1f, 1f, 1f, 1f);
-    public static Color black => new(0f, 0f, 0f, 1f);
     public static Color yellow => new(1f, 0.92f, 0.016f, 1f);
-    public static Color clear => new(0f, 0f, 0f, 0f);
-
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
