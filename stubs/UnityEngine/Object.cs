@@ -86,7 +86,7 @@ namespace UnityEngine
         {
             T component = new T();
             Attach(component);
-            if (activeInHierarchy) Host.Wake(this);
+            if (activeInHierarchy && component is MonoBehaviour behaviour) Host.Wake(behaviour);
             return component;
         }
 
@@ -224,15 +224,20 @@ namespace UnityEngine
             if (!obj.activeInHierarchy) return;
             foreach (Component component in obj.components.ToArray())
             {
-                if (!(component is MonoBehaviour behaviour) || behaviour.destroyed) continue;
-                if (!behaviour.awoken)
-                {
-                    behaviour.awoken = true;
-                    Call(behaviour, "Awake");
-                }
-                if (behaviour.enabled) Call(behaviour, "OnEnable");
+                if (component is MonoBehaviour behaviour) Wake(behaviour);
             }
             foreach (Transform child in obj.transform.children.ToArray()) Wake(child.gameObject);
+        }
+
+        internal static void Wake(MonoBehaviour behaviour)
+        {
+            if (behaviour.destroyed) return;
+            if (!behaviour.awoken)
+            {
+                behaviour.awoken = true;
+                Call(behaviour, "Awake");
+            }
+            if (behaviour.enabled) Call(behaviour, "OnEnable");
         }
 
         internal static void MarkDestroyed(GameObject obj)
