@@ -54,13 +54,7 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int width, height;
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            this.width = width;
-            this.height = height;
-        }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { }
     }
 
     public class Sprite : Object { }
@@ -113,7 +107,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine.SceneManagement

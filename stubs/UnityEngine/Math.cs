@@ -10,7 +10,6 @@ public struct Vector2
     public Vector2(float x, float y) => (this.x, this.y) = (x, y);
 
     public static float Distance(Vector2 a, Vector2 b) => Mathf.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y));
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }
 
 public struct Vector3
