@@ -61,7 +61,7 @@ public class Chunk : NetworkBehaviour
     {
         waterPlane.transform.SetParent(transform);
         waterPlane.transform.localScale = new Vector3(0.2f * WorldData.chunkWidth, 1f, 0.2f * WorldData.chunkWidth);
-        waterPlane.transform.localPosition = new Vector3(WorldData.chunkWidth / 1, WorldGeneration.waterLevel, WorldData.chunkWidth / 2);
+        waterPlane.transform.localPosition = new Vector3(WorldData.chunkWidth / 2, WorldGeneration.waterLevel, WorldData.chunkWidth / 2);
 
         splatMapBackground.transform.SetParent(transform);
         splatMapBackground.transform.localPosition = new Vector3(WorldData.chunkWidth / 2, splatMapBackground.transform.localPosition.y, WorldData.chunkWidth / 2);
@@ -144,7 +144,7 @@ public class Chunk : NetworkBehaviour
 
         // The UVs run from 0 to chunkWidth in vertex units. This scale maps them onto the snow
         // texture, and the res / (res + 1) factor accounts for the extra texel row.
-        float tscale = (float)WorldData.snowResolution / (WorldData.snowResolution + 1) / WorldData.chunkHeight;
+        float tscale = (float)WorldData.snowResolution / (WorldData.snowResolution + 1) / WorldData.chunkWidth;
         // This is a half-texel offset. For example, snowResolution 127 gives 1 / 256, so sampling
         // lands on texel centres.
         float toffset = 1.0f / (2.0f * (WorldData.snowResolution + 1));

@@ -76,8 +76,9 @@ public class Inventory : NetworkBehaviour
     }
     
     [Command(ignoreAuthority = true)]
-    void CmdNotifyServerOnChange(string action, int index, Item oldItem, Item newItem)
+    void CmdNotifyServerOnChange(string action, int index, Item oldItem, Item newItem, NetworkConnectionToClient sender = null)
     {
+        if (connectionToClient != null && sender != connectionToClient) return; // A player's inventory is changed only by that player
         ExecuteInventoryTransaction(action, index, oldItem, newItem);
         ServerNotifyClientsOnChange(action, index, oldItem, newItem);
     }
@@ -93,7 +94,7 @@ public class Inventory : NetworkBehaviour
 
     void ExecuteInventoryTransaction(string action, int index, Item oldItem, Item newItem)
     {
-        if (index < 0 || (index > inventory.Count && action == "SET"))
+        if (index < 0 || (index >= inventory.Count && action != "ADD"))
         {
             Debug.LogError("(InventoryTransaction) (" + action + ") Error syncing inventory. Index out of range. Index: " + index + " - Size: " + inventory.Count);
             return;
@@ -365,7 +366,11 @@ public class Inventory : NetworkBehaviour
     }
     
     [Command(ignoreAuthority = true)]
-    public void CmdDropItem(Item item, int count, Vector3 position, Quaternion rotation) { ServerDropItem(item, count, position, rotation); }
+    public void CmdDropItem(Item item, int count, Vector3 position, Quaternion rotation, NetworkConnectionToClient sender = null)
+    {
+        if ((connectionToClient != null && sender != connectionToClient) || !HasItem(item.slot.index)) return; // A player's inventory is changed only by that player
+        ServerDropItem(inventory[item.slot.index], count, position, rotation); // The server drops what its own slot holds
+    }
     
     [Server]
     public void ServerDropItem(Item item, int count, Vector3 position, Quaternion rotation)
@@ -377,7 +382,7 @@ public class Inventory : NetworkBehaviour
         NetworkServer.Spawn(itemObject.gameObject);    
                 
         Item originalState = item;
-        count = count == -1 || count > item.instanceData.count ? item.instanceData.count : count;
+        count = count < 0 || count > item.instanceData.count ? item.instanceData.count : count;
         Item state = item;
         state.instanceData.count = count;
         state.slot = default(Slot);

@@ -51,6 +51,9 @@ public class ObjectPlacementManager : NetworkBehaviour {
             return;
         }
 
+        if (IsPlacingObject())
+            StopPlaceObject();
+
         this.prefabKey = prefabKey;
         CreateGhost();
     }
@@ -99,8 +102,16 @@ public class ObjectPlacementManager : NetworkBehaviour {
     }
 
     [Command(ignoreAuthority = true)]
-    private void CmdPlaceObject(string prefabKey, Vector3 position, Quaternion rotation) {
+    private void CmdPlaceObject(string prefabKey, Vector3 position, Quaternion rotation, NetworkConnectionToClient sender = null) {
         Debug.Log("PrefabIndex: " + prefabKey + " position: " + position + " rotation: " + rotation);
+
+        // The server checks the placement too: by a player, within its reach and not too steep
+        if (sender.identity == null)
+            return;
+        float distToPlayer = Vector3.Distance(position, sender.identity.transform.position);
+        if (distToPlayer < minPlacementDistance || distToPlayer > maxPlacementDistance || Vector3.Angle(rotation * Vector3.up, Vector3.up) > maxSlope)
+            return;
+
         ServerPlaceObject(prefabKey, position, rotation);
     }
 

@@ -256,7 +256,7 @@ public class Player : NetworkBehaviour {
         vertical = Input.GetAxis("Vertical");
         direction = Mathf.Atan2(vertical, horizontal) * Mathf.Rad2Deg;
 
-        if (Input.GetKey("space"))
+        if (Input.GetKey("space") && IsGrounded())
             rigidBody.velocity = new Vector3(0, 5, 0);
     }
 

@@ -50,7 +50,7 @@ public class World : NetworkBehaviour {
             seed = game.seed; // Get seed from the game settings
             if (seed == -1) {
                 // Create a new random seed
-                Random.InitState(System.DateTime.Now.Millisecond);
+                Random.InitState((int)System.DateTime.Now.Ticks);
                 seed = Random.Range(0, int.MaxValue);
             }
             Debug.Log("(Server) Creating world with seed: " + seed);
@@ -61,6 +61,9 @@ public class World : NetworkBehaviour {
             Debug.Log("(Server) Finished creating first chunks");
             SetSpawn();
 
+            temperatureOffset = Random.Range(0, 10000000);
+            weatherOffset = Random.Range(0, 10000000);
+
             isSynced = true;
             Debug.Log("Player is now synced");
         }
@@ -70,9 +73,6 @@ public class World : NetworkBehaviour {
 
             CmdRequestSyncChunks(GetComponent<NetworkIdentity>().connectionToClient);
         }
-
-        temperatureOffset = Random.Range(0, 10000000);
-        weatherOffset = Random.Range(0, 10000000);
 
         isReady = true; // Now that the world is ready, the player can be spawned in using the 'isReady' boolean
     }
@@ -142,7 +142,7 @@ public class World : NetworkBehaviour {
                 // Remove the current chunk from previously active chunks list so that it cannot be deleted later.
                 for (int i = 0; i < previouslyActiveChunks.Count; i++) {
                     if (previouslyActiveChunks[i].Equals(thisChunkCoord))
-                        previouslyActiveChunks.RemoveAt(i);
+                        previouslyActiveChunks.RemoveAt(i--);
                 }
             }
         }
@@ -228,6 +228,9 @@ public class World : NetworkBehaviour {
         // Loop through existing chunks
         foreach (string key in chunks.Keys) {
             GameObject newChunk = chunks[key];
+            if (newChunk == null)
+                continue; // Not created yet: its creation syncs it with every client
+
             NetworkServer.Spawn(newChunk, (NetworkConnection)null); // Sync data with all clients first
             newChunk.GetComponent<Chunk>().SyncChunkWithClient(connection);
 
@@ -350,6 +353,9 @@ public class World : NetworkBehaviour {
 
         // Sort through all chunks and check it they are within range requirements
         foreach (GameObject chunk in surroundingChunks) {
+            if (chunk == null)
+                continue; // The chunk at pos is not created yet
+
             Chunk chunkScript = chunk.GetComponent<Chunk>();
             foreach (GameObject obj in chunkScript.GetObjects(tag)) {
                 // Check if object is too far away
@@ -379,6 +385,7 @@ public class World : NetworkBehaviour {
         foreach (string key in toDelete) {
             if (chunks.ContainsKey(key))
                 chunks.Remove(key);
+            activeChunks.RemoveAll(coord => coord.Key == key);
         }
     }
 }

@@ -148,6 +148,7 @@ public static class WorldGeneration {
             }
             else {
                 Debug.Log("Hit point failed: " + (pos.x + xOffset) + " " + pos.y + " " + (pos.z + zOffset));
+                hitInfo.normal = Vector3.up; // No ground was hit, so the object stays upright
             }
 
             float rotation = Random.Range(0, 360) * 1.0f;

@@ -193,7 +193,8 @@ public class InventoryTests
         copy.RpcSyncInventoryTransaction("SET", 1, new Item(), inventory.GetItem(1));
         Assert.Equal(Holds(inventory), Holds(copy));
         Assert.Equal("- 0x3 - - -", Holds(inventory));
-        copy.RpcSyncInventoryTransaction("SET", 9, new Item(), inventory.GetItem(1));
+        copy.RpcSyncInventoryTransaction("SET", 5, new Item(), inventory.GetItem(1));
+        copy.RpcSyncInventoryTransaction("REMOVE", 5, new Item(), new Item());
         copy.RpcSyncInventoryTransaction("MOVE", 1, new Item(), new Item());
         Assert.Equal(Holds(inventory), Holds(copy));
     }

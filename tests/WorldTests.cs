@@ -133,6 +133,8 @@ public class WorldTests
         float y = host.player.transform.position.y;
         host.Do("key space", "frames 5");
         Assert.True(host.player.transform.position.y > y + 0.2f);
+        for (int i = 0; i < 40; i++) host.Run("key space");
+        Assert.True(host.player.transform.position.y < y + 2.5f); // Holding space jumps from the ground only
     }
 
     // J6: the body cools in the cold and warms by an active fire; food drains; the HUD shows it
@@ -264,7 +266,8 @@ public class WorldTests
     [Fact]
     public void ChunkQueriesFindChunksAndDeleteChunksKeepsTheFirst()
     {
-        World world = new GameHost(42).scene.world;
+        GameHost host = new GameHost(42);
+        World world = host.scene.world;
         Assert.Equal("Chunk -1 -1", world.GetChunkFromCoord(new Vector3(-0.5f, 0, -0.5f)).name);
         Assert.Equal("Chunk 1 0", world.GetChunkFromCoord(new ChunkCoord(1, 0)).name);
         Assert.Null(world.GetChunkFromCoord(new ChunkCoord(5, 0)));
@@ -276,6 +279,8 @@ public class WorldTests
         world.DeleteChunks();
         Assert.Equal(new[] { "0,0" }, world.chunks.Keys);
         Assert.True(far == null);
+        host.Do("move 1 0 100");
+        Assert.Equal(world.GetChunkFromCoord(new ChunkCoord(1, 0)).transform, host.player.transform.parent);
     }
 
     [Fact]
@@ -290,6 +295,7 @@ public class WorldTests
         Assert.Contains(host.player, world.RequestNearbyObjects(pos, 3));
         Assert.DoesNotContain(host.player, world.RequestNearbyObjects(pos, 3, "Fire"));
         Assert.Equal(2, world.RequestNearbyObjects(new Vector3(-0.5f, pos.y, pos.z), 20, "Fire").Count);
+        Assert.Empty(world.RequestNearbyObjects(new Vector3(1000, 0, 1000), 5));
     }
 
     private static Vector3[] Vertices(World world, int x, int z) => world.GetChunkFromCoord(new ChunkCoord(x, z)).GetComponent<MeshFilter>().mesh.vertices;

@@ -22,6 +22,7 @@ namespace Mirror
     public class NetworkConnection
     {
         public int connectionId;
+        public NetworkIdentity identity { get; internal set; } // the connection's player
     }
 
     public class NetworkConnectionToClient : NetworkConnection
@@ -79,6 +80,7 @@ namespace Mirror
             NetworkIdentity identity = player.GetComponent<NetworkIdentity>();
             identity.isLocalPlayer = true;
             identity.hasAuthority = true;
+            connection.identity = identity;
             Spawn(player, connection);
             return true;
         }
