@@ -205,7 +205,7 @@ public class Inventory : NetworkBehaviour
         Debug.Log("(Inventory) Adding item to inventory");
         
         count = count == -1 || count > itemToAdd.instanceData.count ? itemToAdd.instanceData.count : count;
-        int ogCount = 0;
+        int addedCount = 0;
 
         int i;
         for (i = 0; i < size; i++)
@@ -214,7 +214,7 @@ public class Inventory : NetworkBehaviour
             if (itemToAdd.IsNull() || count == 0) break;
             
             int added = AddItemAtIndex(itemToAdd, i, count, false);
-            ogCount += added;
+            addedCount += added;
             count -= added;
             
             if (!itemToAdd.HasSlot()) itemToAdd.instanceData.count -= added;
@@ -230,7 +230,7 @@ public class Inventory : NetworkBehaviour
             if (item.IsNull())
             {
                 int added = AddItemAtIndex(itemToAdd, j, count, false);
-                ogCount += added;
+                addedCount += added;
                 count -= added;
                 break;
             }
@@ -238,13 +238,13 @@ public class Inventory : NetworkBehaviour
         
         if (count > 0)
         {
-            if (ogCount > 0) Debug.Log("(Inventory) Failed to add all items in inventory");
+            if (addedCount > 0) Debug.Log("(Inventory) Failed to add all items in inventory");
             else Debug.Log("(Inventory) Failed to add item to inventory");
         }
         
         UpdateInventoryUI();
 
-        return ogCount;
+        return addedCount;
     }
 
     // Returns the number of items that were ACTUALLY added to the inventory. If a swap was made, we need to not count either the old or new item that was swapped.
@@ -258,7 +258,7 @@ public class Inventory : NetworkBehaviour
 
         count = count == -1 || count > itemToAdd.instanceData.count ? itemToAdd.instanceData.count : count;
         Debug.Log("(Cursor) Adding " + count + " items");
-        int ogCount = 0;
+        int addedCount = 0;
         Item state = inventory[index];
         Item originalState = state;
         Item originalItemToAdd = itemToAdd;
@@ -269,7 +269,7 @@ public class Inventory : NetworkBehaviour
             state.instanceData.count = count;
             itemToAdd.instanceData.count -= count;
             state.slot = originalState.slot;    
-            ogCount = count; 
+            addedCount = count; 
             count = 0;     
             Debug.Log("(Cursor) New count: " + itemToAdd.instanceData.count);
         }
@@ -280,8 +280,8 @@ public class Inventory : NetworkBehaviour
             remainder = remainder < 0 ? 0 : remainder;
             itemToAdd.instanceData.count -= (count - remainder);
             state.instanceData.count -= remainder;
-            ogCount = count - remainder;
-            count -= ogCount;
+            addedCount = count - remainder;
+            count -= addedCount;
         }
         else if(shouldSwap && itemToAdd.HasSlot() && count >= itemToAdd.instanceData.count)
         {
@@ -290,7 +290,7 @@ public class Inventory : NetworkBehaviour
             itemToAdd = originalSlotItem;
             itemToAdd.slot = state.slot;
             state.slot = originalSlotItem.slot;            
-            ogCount = 0;        
+            addedCount = 0;        
         }
         else
         {
@@ -317,7 +317,7 @@ public class Inventory : NetworkBehaviour
         UpdateInventoryUI();
         if (!state.Equals(originalState)) SyncInventoryTransaction(state.IsNull() ? "REMOVE" : "SET", index, originalState, state);
         
-        return ogCount;
+        return addedCount;
     }
 
     // Returns the item that was removed.
