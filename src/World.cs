@@ -158,11 +158,6 @@ public class World : NetworkBehaviour {
 
     [Server]
     void CreateFirstChunks() {
-        if (!NetworkServer.active) {
-            Debug.LogWarning("[Server] function 'System.Void World::CreateFirstChunks()' called when server was not active");
-            return;
-        }
-
         Debug.Log("Generating first chunks");
 
         // Create the first chunk specifically
@@ -268,11 +263,6 @@ public class World : NetworkBehaviour {
 
     [Server]
     void SetSpawn() {
-        if (!NetworkServer.active) {
-            Debug.LogWarning("[Server] function 'System.Void World::SetSpawn()' called when server was not active");
-            return;
-        }
-
         Debug.Log("(Server) Setting spawn point");
 
         if (chunks.ContainsKey(new ChunkCoord(0, 0).Key)) {
