@@ -184,8 +184,8 @@ public class Chunk : NetworkBehaviour
         {
             ChunkObject chunkObjectScript = obj.GetComponent<ChunkObject>();
             NetworkServer.Spawn(obj);
-            // Parenting happens after spawning. Per the existing comment, parenting is not carried
-            // over the network, and SyncChunkObject handles clients instead.
+            // Parenting happens after spawning. Parenting is not carried over the network, so
+            // SyncChunkObject handles clients instead.
             obj.transform.SetParent(this.transform); // sync via serverRPC not working for parenting for some reason
             chunkObjectScript.SyncChunkObject();
 

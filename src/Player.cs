@@ -263,8 +263,6 @@ public class Player : NetworkBehaviour {
     private void MoveCharacter() {
         rigidBody.velocity = new Vector3(horizontal * MOVEMENT_SPEED_CONSTANT * movementSpeedModifier, rigidBody.velocity.y, rigidBody.velocity.z);
         rigidBody.velocity = new Vector3(rigidBody.velocity.x, rigidBody.velocity.y, vertical * MOVEMENT_SPEED_CONSTANT * movementSpeedModifier);
-
-        transform.position = transform.position;
     }
 
     private void AttachObjects() {

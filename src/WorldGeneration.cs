@@ -151,7 +151,7 @@ public static class WorldGeneration {
                 hitInfo.normal = Vector3.up; // No ground was hit, so the object stays upright
             }
 
-            float rotation = Random.Range(0, 360) * 1.0f;
+            float rotation = Random.Range(0, 360);
             int prefabIndex = (int)(Random.Range(0, 1000) / (1000.0f / prefabs.prefabs.Length));
             Vector3 spawnPos = new Vector3(pos.x + xOffset, yPos - 0.025f, pos.z + zOffset);
             Vector3 spawnRot = new Vector3(0f, rotation, 0f);
